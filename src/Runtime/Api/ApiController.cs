@@ -29,7 +29,7 @@ public partial class ApiController : MonoBehaviour
 
         var jsonString = ClientesRequest.downloadHandler.text;
 
-        DataManager.clienteConsultado = null;
+        DataManager.Instance.clienteConsultado = null;
 
         try
         {
@@ -63,7 +63,7 @@ public partial class ApiController : MonoBehaviour
                     };
 
 
-                    DataManager.clienteConsultado = clienteConsultado;
+                    DataManager.Instance.clienteConsultado = clienteConsultado;
 
 
 
