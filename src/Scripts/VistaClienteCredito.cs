@@ -89,11 +89,13 @@ public class VistaClienteCredito : MonoBehaviour
     public void SiguientePagina()
     {
         paginacion.SiguientePagina();
+        ActualizarPagina();
     }
 
     public void PaginaAnterior()
     {
         paginacion.PaginaAnterior();
+        ActualizarPagina();
     }
 
     public void InicializarPaginacion(int total)
@@ -137,6 +139,7 @@ public class VistaClienteCredito : MonoBehaviour
         
 
 
+        LimpiarLista(ColumnTransform);
         // Instanciar nuevos movimientos
         for (int i = paginacion.ObtenerIndiceInicio(); i < Mathf.Min(paginacion.ObtenerIndiceFinal(), historialCreditoResults.Count); i++)
         {

@@ -589,6 +589,7 @@ public partial class ApiController : MonoBehaviour
 
 
                     OffCargaScreen.Raise();
+                    RespuestaHistorialCredito.Raise();
                 }
 
             }
