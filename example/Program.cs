@@ -36,7 +36,11 @@ public class Escena
         anterior = Estado();
     }
 
-    /// <summary>Un objeto inactivo con el componente y sus campos serializados; las pantallas quedan inactivas.</summary>
+    /// <summary>
+    /// Un objeto con el componente y sus campos serializados: un asset por evento, un hijo por objeto o componente
+    /// (ColumnTransform con una fila de encabezado como primer hijo; la fila del historial, un prefab fuera de la escena).
+    /// Los objetos raíz quedan inactivos.
+    /// </summary>
     T Crear<T>(Transform padre, string nombre) where T : Component => (T)Crear(typeof(T), padre, nombre);
 
     Component Crear(Type tipo, Transform padre, string nombre)
