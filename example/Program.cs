@@ -114,8 +114,8 @@ public class Escena
         string[] partes = accion.Trim().Split(' ', 2);
         string[] nombre = partes[0].Split('.');
         GameObject go = objetos[nombre[0]];
-        object destino = new object[] { go }.Concat(go.GetComponents<Component>()).First(o => o.GetType().GetMethod(nombre[1]) != null);
-        MethodInfo metodo = destino.GetType().GetMethod(nombre[1]);
+        (object destino, MethodInfo metodo) = new object[] { go }.Concat(go.GetComponents<Component>())
+            .Select(o => (o, o.GetType().GetMethod(nombre[1]))).First(x => x.Item2 != null);
         ParameterInfo[] parametros = metodo.GetParameters();
         string[] textos = parametros.Length == 0 ? new string[0] : partes[1].Split(' ', parametros.Length);
         object[] args = parametros.Select((p, i) => p.ParameterType == typeof(string) ? textos[i] : JsonConvert.DeserializeObject(textos[i], p.ParameterType)).ToArray();

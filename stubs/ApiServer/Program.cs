@@ -133,7 +133,7 @@ public static class Servidor
             JsonObject caja = Buscar("cajas", "id", body["IdCaja"]);
             if (caja == null || (int)caja["idSucursal"] != (int)body["IdSucursal"]) return Error("Caja no encontrada en la sucursal");
             return Ok("Retiros", new JsonArray(Lista("retiros").Where(r => (int)r["idCaja"] == (int)body["IdCaja"]
-                && DateTime.Parse((string)r["fecha"]).Month == (int)body["Mes"] && DateTime.Parse((string)r["fecha"]).Year == (int)body["Anio"])
+                && DateTime.Parse((string)r["fecha"]) is DateTime fecha && fecha.Month == (int)body["Mes"] && fecha.Year == (int)body["Anio"])
                 .Select(r => r.DeepClone()).ToArray()));
         });
 
