@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Microsoft.AspNetCore.Builder;
@@ -9,7 +10,7 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Cada trabajo por la escena del ejemplo, contra la API de prueba en un puerto libre.
+/// Cada trabajo por la escena del ejemplo, contra la API de prueba en un puerto libre, con la configuración regional de Chile.
 /// </summary>
 public class TrabajosTests : IDisposable
 {
@@ -18,6 +19,7 @@ public class TrabajosTests : IDisposable
 
     public TrabajosTests()
     {
+        CultureInfo.CurrentCulture = new CultureInfo("es-CL");
         api.StartAsync().Wait();
         Environment.SetEnvironmentVariable("API_URL", api.Urls.First());
         escena = new Escena();
@@ -83,6 +85,8 @@ public class TrabajosTests : IDisposable
         var estado = Hacer("ApiController.ConsultarClienteAPI 12345678-5", "VistaClienteCredito.SetActive true");
         Assert.Equal("315000", estado["VistaClienteCredito/CupoDisponible"]);
         Assert.Equal("Particular", estado["VistaClienteCredito/Tipo_Cliente"]);
+        Assert.Equal(1.5f, Datos.CreditoClienteConsultado.Interez);
+        Assert.Equal(35000.5m, Datos.HistorialCredito[11].Monto);
         Assert.Equal(10, Filas(estado["VistaClienteCredito/ColumnTransform"]));
         Assert.StartsWith("\n  1 | 08-01-2026 | Boleta 501", estado["VistaClienteCredito/ColumnTransform"]);
 
@@ -131,6 +135,7 @@ public class TrabajosTests : IDisposable
     {
         Hacer("ApiController.TraerRetirosPorMesYCaja 1 1 10 2026");
         Assert.Equal(new[] { 1, 2 }, Datos.retirosDelMes.Select(r => r.Id));
+        Assert.Equal(new[] { 150000m, 120000.5m }, Datos.retirosDelMes.Select(r => r.Monto));
         Assert.Contains("RetirosMensualesRecibidos", escena.eventos);
     }
 
@@ -166,6 +171,14 @@ public class TrabajosTests : IDisposable
         Assert.Contains("RespuestaConsultaCliente: Cliente no encontrado", escena.eventos);
         Assert.Contains("RespuestaConsultaPersona: Persona no registrada", escena.eventos);
         Assert.Contains("Modal: El cliente no tiene crédito", escena.eventos);
+
+        int antes = escena.eventos.Count;
+        Hacer("ApiController.ConsultarClienteAPI 11111111-1", "ApiController.ActualizarEstadoCreditoCliente 4 true");
+        Assert.Collection(escena.eventos.Skip(antes),
+            e => Assert.Equal("OffCargaScreen", e),
+            e => Assert.StartsWith("RespuestaConsultaCliente: Error ", e),
+            e => Assert.Equal("OffCargaScreen", e),
+            e => Assert.StartsWith("Modal: Error al procesar cliente actualizado", e));
     }
 
     [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections;
+using System.Globalization;
 using UnityEngine;
 
 
@@ -74,6 +75,8 @@ public partial class ApiController : MonoBehaviour
                 catch (Exception e)
                 {
                     Debug.Log("Error " + e);
+                    OffCargaScreen.Raise();
+                    RespuestaConsultaCliente.Raise("Error " + e.Message);
                 }
             }
 
@@ -417,6 +420,7 @@ public partial class ApiController : MonoBehaviour
                     catch (Exception e)
                     {
                         Debug.Log("Error al deserializar cliente actualizado: " + e);
+                        OffCargaScreen.Raise();
                         Modal.Raise("Error al procesar cliente actualizado: " + e.Message);
                     }
                 }
@@ -492,14 +496,14 @@ public partial class ApiController : MonoBehaviour
 
                             // Datos del Crédito
                             IdCredito = creditoData["id_credito"].AsInt,
-                            Cupo = decimal.Parse(creditoData["credito_cupo"]),
-                            CupoUtilizado = decimal.Parse(creditoData["credito_cupo_utilizado"]),
-                            VencimientoPeriodo = decimal.Parse(creditoData["credito_vencimiento_periodo"]),
+                            Cupo = decimal.Parse(creditoData["credito_cupo"], CultureInfo.InvariantCulture),
+                            CupoUtilizado = decimal.Parse(creditoData["credito_cupo_utilizado"], CultureInfo.InvariantCulture),
+                            VencimientoPeriodo = decimal.Parse(creditoData["credito_vencimiento_periodo"], CultureInfo.InvariantCulture),
                             CreditoFechaAlta = !string.IsNullOrEmpty(creditoData["credito_fecha_alta"]) ? DateTime.Parse(creditoData["credito_fecha_alta"]) : (DateTime?)null,
                             CreditoFechaBaja = !string.IsNullOrEmpty(creditoData["credito_fecha_baja"]) ? DateTime.Parse(creditoData["credito_fecha_baja"]) : (DateTime?)null,
                             CreditoFechaModificacion = !string.IsNullOrEmpty(creditoData["credito_fecha_modificacion"]) ? DateTime.Parse(creditoData["credito_fecha_modificacion"]) : (DateTime?)null,
                             DiaPago = creditoData["credito_dia_pago"].AsInt,
-                            Interez = !string.IsNullOrEmpty((string)creditoData["credito_interez"]) ? float.Parse((string)creditoData["credito_interez"]) : (float?)null
+                            Interez = !string.IsNullOrEmpty((string)creditoData["credito_interez"]) ? float.Parse((string)creditoData["credito_interez"], CultureInfo.InvariantCulture) : (float?)null
                         };
 
                             
@@ -571,7 +575,7 @@ public partial class ApiController : MonoBehaviour
                         {
                             Id = hm["id"].AsInt,
                             Fecha = DateTime.Parse(hm["fecha"]),
-                            Monto = decimal.Parse(hm["monto"]),
+                            Monto = decimal.Parse(hm["monto"], CultureInfo.InvariantCulture),
                             IdTipoMovimiento = hm["id_tipoMovimiento"].AsInt,
                             TipoMovimientoNombre = hm["TipoMovimientoNombre"],
                             IdCredito = hm["id_credito"].AsInt,

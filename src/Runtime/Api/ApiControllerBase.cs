@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -85,7 +86,7 @@ public partial class ApiController : MonoBehaviour
             {
                 Id = r["id"].AsInt,
                 Fecha = r["fecha"],
-                Monto = decimal.Parse(r["monto"]),
+                Monto = decimal.Parse(r["monto"], CultureInfo.InvariantCulture),
                 Comentario = r["comentario"],
                 CajeroNombre = r["cajeroNombre"]
             });
