@@ -503,7 +503,7 @@ public partial class ApiController : MonoBehaviour
                             CreditoFechaBaja = !string.IsNullOrEmpty(creditoData["credito_fecha_baja"]) ? DateTime.Parse(creditoData["credito_fecha_baja"]) : (DateTime?)null,
                             CreditoFechaModificacion = !string.IsNullOrEmpty(creditoData["credito_fecha_modificacion"]) ? DateTime.Parse(creditoData["credito_fecha_modificacion"]) : (DateTime?)null,
                             DiaPago = creditoData["credito_dia_pago"].AsInt,
-                            Interez = !string.IsNullOrEmpty((string)creditoData["credito_interez"]) ? float.Parse((string)creditoData["credito_interez"], CultureInfo.InvariantCulture) : (float?)null
+                            Interez = !string.IsNullOrEmpty(creditoData["credito_interez"]) ? float.Parse(creditoData["credito_interez"], CultureInfo.InvariantCulture) : (float?)null
                         };
 
                             
